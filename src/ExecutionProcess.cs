@@ -25,10 +25,14 @@ namespace InstallServices
            directoryArray[3] = path.Replace(" (x86)", "");
            int directoryLenght = directoryArray.Length;
 
-           // When a Replace finds no match, its entry equals the original path, so one folder can
-           // be processed more than once in a single run.
+           // When a Replace finds no match, its entry equals an earlier one and is skipped, so each
+           // folder is processed once in a single run.
            for (int i = 0; i < directoryLenght; i++)
            {
+               if (Array.IndexOf(directoryArray, directoryArray[i]) < i)
+               {
+                   continue;
+               }
                if (System.IO.Directory.Exists(directoryArray[i]))
                {
                    logw = new LogWriter("Folder exist: " + directoryArray[i]);
@@ -36,10 +40,10 @@ namespace InstallServices
 
                    //installUtil v 4.0.30319
                    string file3 = @"c:\windows\microsoft.net\framework\v4.0.30319";
-                   string file4 = @"c:\windows\microsoft.net\framework\v2.0.11319";
+                   string file4 = @"c:\windows\microsoft.net\framework\v2.0.50727";
                    string fileinstallv4;
                    // The v4.0.30319 installutil is used when its folder exists. Otherwise the
-                   // v2.0.11319 path is used without checking that it exists.
+                   // v2.0.50727 path is used without checking that it exists.
                    if (System.IO.Directory.Exists(file3))
                    {
                        fileinstallv4 = file3 + @"\installutil.exe";
@@ -48,8 +52,10 @@ namespace InstallServices
                        {
                            logw = new LogWriter("Folder exist: " + file3);
                            // Uninstall CydaLix Agent
-                           RunService(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
-                           logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           if (RunService(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
+                           {
+                               logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           }
                            // This pauses briefly between uninstall and install.
                            Thread.Sleep(1000);
                        }
@@ -60,8 +66,10 @@ namespace InstallServices
                        try
                        {
                            // Install the services
-                           RunService(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\"");
-                           logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           if (RunService(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
+                           {
+                               logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           }
                        }
                        catch (Exception)
                        {
@@ -71,11 +79,17 @@ namespace InstallServices
 
 
                        // "CydaLixControl" must match the service name that CydaLixControling.exe
-                       // registers. In this branch Start has no try, so an exception here leaves
-                       // the constructor and stops the loop.
-                       ServiceController sc = new ServiceController("CydaLixControl");
-                       sc.Start();
-                       logw = new LogWriter("run service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                       // registers. A failed start is logged and the loop goes on to the next folder.
+                       try
+                       {
+                           using ServiceController sc = new ServiceController("CydaLixControl");
+                           sc.Start();
+                           logw = new LogWriter("run service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                       }
+                       catch (Exception err)
+                       {
+                           logw = new LogWriter("run service error: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"' + " " + err);
+                       }
 
                    }
 
@@ -87,8 +101,10 @@ namespace InstallServices
                        {
                            logw = new LogWriter("Folder exist: " + file4);
                            // Uninstall CydaLix Agent
-                           RunService(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
-                           logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           if (RunService(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
+                           {
+                               logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           }
                        }
                        catch (Exception )
                        {
@@ -101,8 +117,10 @@ namespace InstallServices
                        try
                        {
                            // Install the services
-                           RunService(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\"");
-                           logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           if (RunService(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
+                           {
+                               logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
+                           }
 
                        }
                        catch (Exception )
@@ -115,7 +133,7 @@ namespace InstallServices
                        // folder.
                        try
                        {
-                           ServiceController sc = new ServiceController("CydaLixControl");
+                           using ServiceController sc = new ServiceController("CydaLixControl");
                            sc.Start();
                            logw = new LogWriter("run service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                        }
@@ -153,7 +171,7 @@ namespace InstallServices
            {
 
                string fileComand = file3; 
-               Process p = new Process();
+               using Process p = new Process();
                p.StartInfo = new ProcessStartInfo("cmd", @"/c start " + '"' + "GDG2                                                                                                                                                                                                                                                         " + '"' + " cmd /k " + '"' + fileComand + "&TITLE GDG" + '"')           
                
                {

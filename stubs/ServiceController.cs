@@ -5,7 +5,7 @@ using System.IO;
 
 namespace System.ServiceProcess
 {
-    public class ServiceController
+    public class ServiceController : ComponentModel.Component
     {
         private readonly string name;
 

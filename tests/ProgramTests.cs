@@ -55,7 +55,7 @@ namespace InstallServices
             var run = Run(Directory.CreateTempSubdirectory().FullName);
 
             Assert.Equal(0, run.ExitCode);
-            Assert.Equal(4, Count(run.Log, " Verify if the folder exist: " + Assembly));
+            Assert.Equal(1, Count(run.Log, " Verify if the folder exist: " + Assembly));
         }
 
         [Fact]
@@ -67,16 +67,16 @@ namespace InstallServices
 
             Assert.Equal(0, run.ExitCode);
             Assert.Equal("Running", File.ReadAllText(Path.Combine(folder, "services", "CydaLixControl")).Trim());
-            Assert.Equal(4, Count(run.Log, " uninstall service executed: -u \"" + Assembly + "\""));
-            Assert.Equal(4, Count(run.Log, " Install service executed: -u \"" + Assembly + "\""));
-            Assert.Equal(4, Count(run.Log, " run service executed: -u \"" + Assembly + "\""));
+            Assert.Equal(1, Count(run.Log, " uninstall service executed: -u \"" + Assembly + "\""));
+            Assert.Equal(1, Count(run.Log, " Install service executed: -u \"" + Assembly + "\""));
+            Assert.Equal(1, Count(run.Log, " run service executed: -u \"" + Assembly + "\""));
         }
 
         [Fact]
         public void InstallUtil2BranchLogsAFailedStartAndGoesOn()
         {
             string folder = Machine();
-            string framework2 = Path.Combine(folder, @"c:\windows\microsoft.net\framework\v2.0.11319");
+            string framework2 = Path.Combine(folder, @"c:\windows\microsoft.net\framework\v2.0.50727");
             Directory.Move(Path.Combine(folder, Framework4), framework2);
             File.Move(Path.Combine(folder, Framework4 + @"\installutil.exe"), framework2 + @"\installutil.exe");
             File.WriteAllText(Path.Combine(folder, Assembly), "OtherService\n");
@@ -84,21 +84,21 @@ namespace InstallServices
             var run = Run(folder);
 
             Assert.Equal(0, run.ExitCode);
-            Assert.Equal(4, Count(run.Log, " run service error: -u \"" + Assembly + "\""));
+            Assert.Equal(1, Count(run.Log, " run service error: -u \"" + Assembly + "\""));
             Assert.Equal("Stopped", File.ReadAllText(Path.Combine(folder, "services", "OtherService")).Trim());
         }
 
         [Fact]
-        public void MissingInstallUtil4IsPrintedAndTheFailedStartEndsTheProgram()
+        public void MissingInstallUtil4IsPrintedAndTheFailedStartIsLogged()
         {
             string folder = Machine();
             File.Delete(Path.Combine(folder, Framework4 + @"\installutil.exe"));
 
             var run = Run(folder);
 
-            Assert.NotEqual(0, run.ExitCode);
+            Assert.Equal(0, run.ExitCode);
             Assert.Contains("System.ComponentModel.Win32Exception", run.Output);
-            Assert.Equal(1, Count(run.Log, " Folder exist: " + Framework4));
+            Assert.Equal(1, Count(run.Log, " run service error: -u \"" + Assembly + "\" System.InvalidOperationException"));
         }
     }
 }
