@@ -52,7 +52,7 @@ namespace InstallServices
                        {
                            logw = new LogWriter("Folder exist: " + file3);
                            // Uninstall CydaLix Agent
-                           if (RunService(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
+                           if (RunInstallUtil(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
                            {
                                logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
@@ -66,7 +66,7 @@ namespace InstallServices
                        try
                        {
                            // Install the services
-                           if (RunService(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
+                           if (RunInstallUtil(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
                            {
                                logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
@@ -101,7 +101,7 @@ namespace InstallServices
                        {
                            logw = new LogWriter("Folder exist: " + file4);
                            // Uninstall CydaLix Agent
-                           if (RunService(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
+                           if (RunInstallUtil(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
                            {
                                logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
@@ -117,7 +117,7 @@ namespace InstallServices
                        try
                        {
                            // Install the services
-                           if (RunService(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
+                           if (RunInstallUtil(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
                            {
                                logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
@@ -159,10 +159,10 @@ namespace InstallServices
        }
 
        /// <summary>
-       /// Runs installutil with attr as its arguments. Returns true once the process has started,
+       /// Runs the installutil at installUtilPath with arguments. Returns true once the process has started,
        /// whatever its exit code.
        /// </summary>
-       public bool RunService(string file3, string attr)
+       public bool RunInstallUtil(string installUtilPath, string arguments)
        {
            bool found = false;
           
@@ -170,9 +170,8 @@ namespace InstallServices
            
            {
 
-               string fileComand = file3; 
                using Process p = new Process();
-               p.StartInfo = new ProcessStartInfo("cmd", @"/c start " + '"' + "GDG2                                                                                                                                                                                                                                                         " + '"' + " cmd /k " + '"' + fileComand + "&TITLE GDG" + '"')           
+               p.StartInfo = new ProcessStartInfo("cmd", @"/c start " + '"' + "GDG2                                                                                                                                                                                                                                                         " + '"' + " cmd /k " + '"' + installUtilPath + "&TITLE GDG" + '"')           
                
                {
                    RedirectStandardOutput = true,
@@ -181,10 +180,10 @@ namespace InstallServices
 
                // FileName and Arguments set here take the place of the ones passed to the
                // ProcessStartInfo constructor.
-               p.StartInfo.FileName = file3;
+               p.StartInfo.FileName = installUtilPath;
                p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-               p.StartInfo.Arguments = attr;
+               p.StartInfo.Arguments = arguments;
                p.Start();
                found = true;
 
