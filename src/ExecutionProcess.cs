@@ -39,20 +39,20 @@ namespace InstallServices
 
 
                    //installUtil v 4.0.30319
-                   string file3 = @"c:\windows\microsoft.net\framework\v4.0.30319";
-                   string file4 = @"c:\windows\microsoft.net\framework\v2.0.50727";
-                   string fileinstallv4;
+                   string framework4Folder = @"c:\windows\microsoft.net\framework\v4.0.30319";
+                   string framework2Folder = @"c:\windows\microsoft.net\framework\v2.0.50727";
+                   string installUtilPath;
                    // The v4.0.30319 installutil is used when its folder exists. Otherwise the
                    // v2.0.50727 path is used without checking that it exists.
-                   if (System.IO.Directory.Exists(file3))
+                   if (System.IO.Directory.Exists(framework4Folder))
                    {
-                       fileinstallv4 = file3 + @"\installutil.exe";
+                       installUtilPath = framework4Folder + @"\installutil.exe";
 
                        try
                        {
-                           logw = new LogWriter("Folder exist: " + file3);
+                           logw = new LogWriter("Folder exist: " + framework4Folder);
                            // Uninstall CydaLix Agent
-                           if (RunInstallUtil(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
+                           if (RunInstallUtil(installUtilPath, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
                            {
                                logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
@@ -66,7 +66,7 @@ namespace InstallServices
                        try
                        {
                            // Install the services
-                           if (RunInstallUtil(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
+                           if (RunInstallUtil(installUtilPath, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
                            {
                                logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
@@ -95,13 +95,13 @@ namespace InstallServices
 
                    else
                    {
-                       fileinstallv4 = file4 + @"\installutil.exe";
+                       installUtilPath = framework2Folder + @"\installutil.exe";
 
                        try
                        {
-                           logw = new LogWriter("Folder exist: " + file4);
+                           logw = new LogWriter("Folder exist: " + framework2Folder);
                            // Uninstall CydaLix Agent
-                           if (RunInstallUtil(fileinstallv4, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
+                           if (RunInstallUtil(installUtilPath, @"-u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"'))
                            {
                                logw = new LogWriter("uninstall service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
@@ -117,7 +117,7 @@ namespace InstallServices
                        try
                        {
                            // Install the services
-                           if (RunInstallUtil(fileinstallv4, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
+                           if (RunInstallUtil(installUtilPath, "\"" + directoryArray[i] + "CydaLixControlling.exe" + "\""))
                            {
                                logw = new LogWriter("Install service executed: -u " + '"' + directoryArray[i] + "CydaLixControlling.exe" + '"');
                            }
